@@ -1,0 +1,13 @@
+using Avalonia.Controls;
+using Quabevex.PrivateServer.GUI.ViewModels;
+
+namespace Quabevex.PrivateServer.GUI.Views;
+
+public partial class HelpView : UserControl
+{
+    public HelpView()
+    {
+        // Loads the paired XAML; bindings resolve by reflection against DataContext.
+        InitializeComponent();
+    }
+}
