@@ -104,7 +104,7 @@ internal partial class NavigationButtonStyles
         context.PushParent(template);
         // The template tree is built lazily through XamlClosure_3, so each button gets its own
         // instance when it is templated.
-        template.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<IControl>(XamlClosure_3.Build, context);
+        template.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(XamlClosure_3.Build, context);
         context.PopParent();
         templateSetter.Value = template;
         context.PopParent();
