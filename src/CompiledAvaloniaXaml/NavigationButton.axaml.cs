@@ -102,9 +102,9 @@ internal partial class NavigationButtonStyles
         templateSetter.Property = TemplatedControl.TemplateProperty;
         var template = new ControlTemplate();
         context.PushParent(template);
-        // The template tree is built lazily through XamlClosure_3, so each button gets its own
-        // instance when it is templated.
-        template.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(XamlClosure_3.Build, context);
+        // The template tree is built lazily through NavigationButtonTemplate, so each button gets
+        // its own instance when it is templated.
+        template.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(NavigationButtonTemplate.Build, context);
         context.PopParent();
         templateSetter.Value = template;
         context.PopParent();

@@ -12,7 +12,7 @@ namespace CompiledAvaloniaXaml;
 
 internal partial class NavigationButtonStyles
 {
-    private static class XamlClosure_3
+    private static class NavigationButtonTemplate
     {
         /// <summary>
         /// Builds one NavigationButton's template: the content presenter, and the indicator bar
