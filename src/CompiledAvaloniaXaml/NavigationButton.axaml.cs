@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using Avalonia;
@@ -67,7 +66,7 @@ internal partial class NavigationButtonStyles
         // made by the nested setters can reach the resources added just below.
         context.PushParent(styles);
 
-        ((IDictionary<object, object>)styles.Resources).Add("ButtonPadding", new Thickness(13d, 5d, 8d, 6d));
+        styles.Resources.Add("ButtonPadding", new Thickness(13d, 5d, 8d, 6d));
 
         var buttonStyle = new Style();
         context.PushParent(buttonStyle);

@@ -1,5 +1,4 @@
 using Avalonia.Controls;
-using Quabevex.PrivateServer.GUI.ViewModels;
 
 namespace Quabevex.PrivateServer.GUI.Views;
 
